@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public class Spatializer : MonoBehaviour {
+
+	public Transform listener;
+	public Transform tsf;
+	
+	public float rolloffCurve = 1f;
+	public float panning = 1f;
+	public float volume = 1f;
+	
+	public float lpan = 1f;
+	public float rpan = 1f;
+	
+	// Use this for initialization
+	void Start () {
+		tsf = GetComponent<Transform>() as Transform;
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		Vector3 dist = (listener.position - tsf.position);
+		bool isLeft = dist.x > 0f;
+
+		// Exponential distance fade: at a distance of rolloffCurve the volume is e^-1 (about
+		// 0.37); a smaller rolloffCurve falls off faster.
+		volume = Mathf.Exp(-(listener.position - tsf.position).magnitude / rolloffCurve);
+	}
+	
+	void OnAudioFilterRead(float[] data, int nChannels)
+	{
+		float lsignal, rsignal;
+		lsignal = volume * lpan;
+		rsignal = volume * rpan;
+		
+		// Writes data[i+1] on every frame, so a stereo or wider buffer is expected.
+		for(int i=0; i < data.Length; i+=nChannels)
+		{
+			data[i] *= lsignal;
+			data[i+1] *= rsignal;
+		}
+	}
+}
