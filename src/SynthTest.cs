@@ -52,7 +52,7 @@ public class SynthTest : MonoBehaviour
 		}
 		voices = new PlayableVoice[numberOfVoices];
 		for (var i=0;i<numberOfVoices;i++) {
-			voices[i] = new PlayableVoice(mainSynth.createVoice());
+			voices[i] = new PlayableVoice((ImageSynth.Voice)mainSynth.createVoice());
 			var voice = voices[i].voice;			
 			voice.addOscillator(1,1);
 			voice.adsr.setADSR(10,500,-12,1000);

@@ -4,7 +4,7 @@ using System;
 namespace Blunt
 {
 	//generic functions that do not belong to specific categories
-	class Utils
+	namespace Utils
 	{
 		// Class which provides a shared source of randomization, guarded by a lock.
 		public class SafeSystemRandom

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Blunt.Synthesis;
-using Blunt.Synthesis.SequencerUtils;
 using Blunt.Probability.Music;
 using Blunt.ImageSignalTransforms;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Blunt.Synthesis;
-using Blunt.Synthesis.SequencerUtils;
 using Blunt.ImageSignalTransforms;
 using Blunt.Probability.Music;
 using NoteInfo = Blunt.Synthesis.Sequencer<Blunt.Synthesis.ImageSynth>.NoteInfo;

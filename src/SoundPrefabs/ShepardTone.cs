@@ -33,7 +33,7 @@ namespace SoundPrefabs
 		}
 		
 		~ShepardTone () {
-			hostSynth.removeSequencer(this);
+			((FMSynth)hostSynth).removeSequencer(this);
 		}
 		
 		/// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Blunt.Synthesis.SequencerUtils;
 using Blunt.Synthesis;
 
 namespace SoundPrefabs {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Blunt.Synthesis;
-using Blunt.Sequencer;
 using System.Collections.Generic;
 
 namespace SoundPrefabs
@@ -162,7 +161,7 @@ public class BlowingWind : SoundPrefab {
   /// <summary>
   /// The popped voice is pushed straight back before it is returned.
   /// </summary>
-  public override Blunt.Synthesis.Voice stealOldestVoice() {
+  public override FMSynth.Voice stealOldestVoice() {
     var oldest = voices.pop();
     voices.push(oldest);
     return oldest;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Blunt.ColorMapper;
 
 namespace Blunt.ImageSignalTransforms
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Utils;
-using State;
+using Blunt.Utils;
 using Blunt.ImageSignalTransforms;
 using Blunt.Filters;
 

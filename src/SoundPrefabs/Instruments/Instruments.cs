@@ -1,6 +1,5 @@
 using UnityEngine;
 using Blunt.Synthesis;
-using Blunt.Sequencer;
 using SoundPrefabs;
 
 namespace SoundPrefabs.Instruments
