@@ -1,0 +1,9 @@
+namespace Blunt.ImageSignalTransforms
+{
+	public enum ColourComponent
+	{
+		Red,
+		Green,
+		Blue
+	}
+}
