@@ -136,6 +136,7 @@ public class MusicTest : MonoBehaviour {
 		GameState.instance().onAudioLoad += onAudioLoad;
 		GameState.instance().onUpdate += onUpdate;
 		GameState.instance().onGameIsLoaded += playNextPiece;
+		GameState.instance().onUserStill += onUserStill;
 	}
 	
 	/// <summary>

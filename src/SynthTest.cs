@@ -44,6 +44,7 @@ public class SynthTest : MonoBehaviour
 		}
 		
 		var mixerc = mixer.getChannel("Synth Test");
+		mixerc.addStage(mainSynth);
 		mixer.setIsEnabled(true);
 		// At least one voice is needed, because getAvailableOrOldestVoice indexes the array
 		// without checking its length.
