@@ -282,13 +282,13 @@ public class SoundJobTests
 		Assert.True(Support.rms(first) > 0);
 		Assert.Equal(omega * 2, voice.operators[1].omega, 5);
 
-		FMSynth bassSynth = new FMSynth();
-		SoundPrefabs.Instruments.Metallophone bell = new SoundPrefabs.Instruments.Metallophone(bassSynth);
+		FMSynth bellSynth = new FMSynth();
+		SoundPrefabs.Instruments.Metallophone bell = new SoundPrefabs.Instruments.Metallophone(bellSynth);
 		bell.initializeWithVoices(1);
 		Blunt.Synthesis.Voice note = ((GenericVoiceBuffer)bell).stealOldestVoice();
 		note.setPitch(EnvironmentTuning.A4);
 		note.play(0);
-		List<float> bellSound = render(bassSynth, 0.3f);
+		List<float> bellSound = render(bellSynth, 0.3f);
 		Assert.True(Support.rms(bellSound) > 0.01);
 		Assert.Equal(440 * 0.9975, Support.strongest(bellSound, 220, 440 * 0.9975, 880), 3);
 	}

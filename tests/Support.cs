@@ -83,9 +83,12 @@ static class Support
 	/// </summary>
 	public static double strongest(IList<float> stereo, params double[] candidates)
 	{
-		double best = candidates[0];
+		double best = candidates[0], bestPower = -1;
 		foreach (double hz in candidates)
-			if (power(stereo, hz) > power(stereo, best)) best = hz;
+		{
+			double p = power(stereo, hz);
+			if (p > bestPower) { best = hz; bestPower = p; }
+		}
 		return best;
 	}
 }
