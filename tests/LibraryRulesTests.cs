@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Blunt;
 using Blunt.ImageSignalTransforms;
 using Blunt.Utils;
+using Mono.Simd;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -84,6 +85,9 @@ public class LibraryRulesTests
 		Assert.Null(q.back());
 		q.push("e"); q.push("f");
 		Assert.Equal("e", q.pop());
+		Assert.Equal("f", q.pop());
+		Assert.Null(q.back()); // popped empty
+		q.push("g");
 		q.clear();
 		Assert.Null(q.back());
 		Assert.Empty(q);
@@ -195,6 +199,9 @@ public class LibraryRulesTests
 		Assert.Equal(20000f, MathExt.UnityScale.exp(1f, 20f, 20000f), 0);
 		Assert.Equal(0.5f, MathExt.UnityScale.Inv.exp(632.456f, 20f, 20000f), 4);
 		Assert.Equal(0.25, MathExt.UnityScale.Inv.linear(15.0, 10.0, 30.0), 9);
+
+		// The exponent mask keeps a float's power of two: 6 = 1.5 * 4.
+		Assert.Equal(4f, (new Vector4f(6f) & SimdExt.vExponentMask).X);
 	}
 
 	[Fact]

@@ -85,6 +85,12 @@ public class SoundJobTests
 		List<float> sound = render(synth, 0.5f);
 		Assert.True(Support.rms(sound) > 0.01);
 		Assert.Equal(440, Support.strongest(sound, 220, 440, 880));
+
+		// The next profile fades in over twice the time since the last one (a frame).
+		Engine.Frame();
+		object basis = Support.field<object>(synth, "sMat1");
+		float omega = (float)basis.GetType().GetField("omega").GetValue(basis);
+		Assert.InRange(omega * Support.Rate * 2 / 60, 0.99, 1.01);
 	}
 
 	[Fact]
@@ -206,11 +212,21 @@ public class SoundJobTests
 		float[] firstPeriod = signal.Take(440).ToArray();
 		Assert.InRange(firstPeriod.Max(), 0.35f, 0.45f);
 		Assert.InRange(firstPeriod.Min(), -1.4f, -1.2f);
+		ValveEffect mono = o.AddComponent<ValveEffect>();
+		mono.rollOff = 20000;
+		mono.gain = 5;
+		mono.enabled = true;
+		float[] one = sine(200, 0.8f).Where((x, i) => i % 2 == 0).ToArray();
+		mono.OnAudioFilterRead(one, 1);
+		Assert.Equal(signal.Where((x, i) => i % 2 == 0), one);
 
 		LimiterEffect limiter = o.AddComponent<LimiterEffect>();
 		float[] loud = sine(200, 2);
 		limiter.OnAudioFilterRead(loud, 2);
-		Assert.True(peak(loud) <= 0.95f * 0.95f + 1e-4f);
+		Assert.InRange(peak(loud), 0.94f, 0.95f + 1e-4f);
+		float[] loudMono = sine(200, 2).Where((x, i) => i % 2 == 0).ToArray();
+		limiter.OnAudioFilterRead(loudMono, 1);
+		Assert.InRange(peak(loudMono), 0.94f, 0.95f + 1e-4f);
 		Assert.True(limiter.currentReductionInDBs < 0);
 		float[] quiet = sine(200, 0.1f);
 		limiter.release = 0.0001f;

@@ -177,21 +177,10 @@ public class SynthesisRulesTests
 		Assert.Equal(0f, rel[rel.Length - 1]);
 		Assert.Equal(0f, env.auxVol);
 
-		// VCA: stop() leaves auxVol at 1, so the attack is over after its first sample.
-		ADSREnvelope vca = new ADSREnvelope();
-		vca.isVCA = true;
-		vca.setADSR(10, 50, -6, 20);
-		float[] v = new float[64];
-		vca.processVCA(v, v.Length);
-		Assert.Equal(1f, v[0]);
-		Assert.Equal(ADSREnvelope.Stage.Decay, vca.stage);
-		Assert.Equal((1 - s) * vca.decayPole + s, v[1], 5);
-
-		// Started at -64 dB, the attack grows by attackPole per sample until it passes 1.
+		// A VCA starts at -64 dB, and the attack grows by attackPole per sample until it passes 1.
 		ADSREnvelope ramp = new ADSREnvelope();
 		ramp.isVCA = true;
 		ramp.setADSR(10, 50, -6, 20);
-		ramp.auxVol = ramp.attackStart;
 		float[] r = new float[1024];
 		ramp.processVCA(r, r.Length);
 		Assert.Equal(ramp.attackStart, r[0]);
@@ -200,6 +189,25 @@ public class SynthesisRulesTests
 		Assert.InRange(k, 258, 266); // -64 dB to 0 dB at 108 dB per 441 samples
 		Assert.Equal((1 - s) * ramp.decayPole + s, r[k], 5);
 		Assert.Equal(ADSREnvelope.Stage.Decay, ramp.stage);
+
+		// processBatch keeps the full level, so a release from decay starts where it was.
+		ADSREnvelope batch = new ADSREnvelope();
+		batch.setADSR(10, 50, -6, 20);
+		float[] decaying = new float[1024], releasing = new float[1024];
+		batch.processBatch(decaying, decaying.Length);
+		Assert.Equal(ADSREnvelope.Stage.Decay, batch.stage);
+		batch.release();
+		batch.processBatch(releasing, releasing.Length);
+		Assert.Equal(decaying[1023], releasing[0], 5);
+		Assert.Equal(decaying[1023] * batch.releasePole, releasing[1], 5);
+
+		// Stepping every other sample, the decay still lasts its time in samples.
+		ADSREnvelope half = new ADSREnvelope();
+		half.downSamplingRate = 2;
+		half.setADSR(10, 50, -6, 20);
+		float[] h = new float[4096];
+		half.processBatch2(h, h.Length);
+		Assert.Equal(s + (219 / 220f - s) * 0.0631f, h[440 + 2204], 3);
 	}
 
 	[Fact]
@@ -220,11 +228,10 @@ public class SynthesisRulesTests
 		for (int i = 1; i < plays.Count; i++)
 		{
 			Assert.InRange(plays[i] - plays[i - 1], 1.0, 1.0 + Chunk + 1e-9);
-			// Release length equals the period, so both checks release in the restarting callback.
-			Assert.Equal(plays[i], releases[2 * i - 2]);
-			Assert.Equal(plays[i], releases[2 * i - 1]);
+			// Release length equals the period: one release, in the restarting callback.
+			Assert.Equal(plays[i], releases[i - 1]);
 		}
-		Assert.Equal(8, releases.Count);
+		Assert.Equal(4, releases.Count);
 
 		Assert.Throws<ArgumentException>(() => seq.sequenceEvery(buf, 0.0, 0.0));
 		Assert.Throws<ArgumentException>(() => seq.sequenceEvery(buf, 0.0, -1.0));
@@ -237,15 +244,15 @@ public class SynthesisRulesTests
 		double start = now(synth2);
 		List<double> plays2 = new List<double>(), releases2 = new List<double>();
 		Sequencer<FMSynth>.SequencerToken n = seq2.sequenceIn(buf2, 0.5, 1.0);
+		n.lengthToRelease = 0.5;
 		n.onPlay = () => plays2.Add(now(synth2));
 		n.onRelease = () => releases2.Add(now(synth2));
 		runTo(synth2, start + 5);
 
 		Assert.Single(plays2);
 		Assert.InRange(plays2[0], start + 0.5, start + 0.5 + Chunk);
-		Assert.Equal(2, releases2.Count);
-		Assert.InRange(releases2[0], start + 1.5, start + 1.5 + Chunk); // counted from the due start
-		Assert.Equal(releases2[0], releases2[1]);
+		Assert.Single(releases2); // released once, half way through
+		Assert.InRange(releases2[0], start + 1.0, start + 1.0 + Chunk); // counted from the due start
 	}
 
 	[Fact]
@@ -324,6 +331,15 @@ public class SynthesisRulesTests
 		runTo(sys.synth, 10);
 		Assert.Equal(3, generated.Count); // the note at beat 3 comes before the stop at 3.25
 		Assert.True(generated[2] < now(sys.synth) && generated[2] < 3.25);
+
+		// Played again before a stop is due: the stop is dropped and the notes go on.
+		piece.playPiece(0.0);
+		piece.stopPiece(1.0);
+		piece.playPiece(0.0);
+		int before = generated.Count;
+		runTo(sys.synth, now(sys.synth) + 12);
+		Assert.True(piece.isCurrentlyPlaying());
+		Assert.True(generated.Count >= before + 6);
 	}
 
 	[Fact]

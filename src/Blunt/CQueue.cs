@@ -68,6 +68,10 @@ namespace Blunt
 			{
 				T ret = this.front();
 				this.RemoveAt(0);
+				if ( this.Count == 0 )
+				{
+					newestElement = null;
+				}
 
 				return ret;
 			}

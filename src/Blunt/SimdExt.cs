@@ -13,7 +13,7 @@ namespace Blunt
 		/// </summary>
 		public static Vector4f vSignBit = composeFrom( 0x80000000u );
 	
-		public static Vector4f vExponentMask = composeFrom( 0x7FE00000 );
+		public static Vector4f vExponentMask = composeFrom( 0x7F800000 );
 	
 		/// <summary>
 		/// All bits set. Read as a float this is NaN, so use it only in bitwise operations.

@@ -48,42 +48,43 @@ namespace Blunt.Sound
 			float newGain = 1;
 			// The envelope carries over between blocks through the envelope field.
 			float localEnv = envelope;
-			float limitSqr = limitingThreshold * limitingThreshold;
 			// Per-frame decay factor, so the envelope falls by a factor of e every sampleRate *
 			// release frames.
 			float releaseBit = Mathf.Exp( -1f / ( EnvironmentTuning.sampleRate * release ) );
+			// Mono reads and writes its one channel as both sides.
+			int right = channels > 1 ? 1 : 0;
 
 			for ( int i = 0, l = nSampleFrames * channels; i < l; i += channels )
 			{
 				float smpl1 = data[ i ];
-				float smpl2 = data[ i + 1 ];
+				float smpl2 = data[ i + right ];
 
 				// Peak of source
-				currentVolOut = Mathf.Abs( MathExt.AbsMax( data[ i + 0 ], data[ i + 1 ] ) ) * preGain;
+				currentVolOut = Mathf.Abs( MathExt.AbsMax( smpl1, smpl2 ) ) * preGain;
 
 				newGain = 1;
 
 				// Update local envelope
-				if ( currentVolOut > limitSqr && currentVolOut > localEnv )
+				if ( currentVolOut > limitingThreshold && currentVolOut > localEnv )
 				{
 					localEnv = currentVolOut;
 				}
 
 				// Decrease gain according to how far the current volume is over the threshold in amplitude
-				if ( localEnv > limitSqr )
+				if ( localEnv > limitingThreshold )
 				{
-					// Example: limitSqr 0.9 with envelope 1.8 gives a gain of 0.5.
-					newGain = limitSqr / localEnv;
+					// Example: a threshold of 0.9 with envelope 1.8 gives a gain of 0.5.
+					newGain = limitingThreshold / localEnv;
 				}
 
 				// Release envelope if not in limiting region
-				if ( currentVolOut < limitSqr )
+				if ( currentVolOut < limitingThreshold )
 				{
 					localEnv *= releaseBit;
 				}
 
-				data[ i ] *= newGain * preGain;
-				data[ i + 1 ] *= newGain * preGain;
+				data[ i ] = smpl1 * newGain * preGain;
+				data[ i + right ] = smpl2 * newGain * preGain;
 			}
 
 			envelope = localEnv;

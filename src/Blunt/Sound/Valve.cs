@@ -70,11 +70,13 @@ namespace Blunt.Sound
 			// by 1/3.
 			float q = (2f+gain/5f);
 			float qr = 1f/q;
+			// Mono reads and writes its one channel as both sides.
+			int right = channels > 1 ? 1 : 0;
 			
 			for(int j=0; j < buffLen; j+= channels)
 			{
 				l = data[j];
-				r = data[j+1];
+				r = data[j+right];
 				
 				outz1 = l*a0 + outz1*b1;
 				outz1r = r*a0 + outz1r*b1;
@@ -95,7 +97,7 @@ namespace Blunt.Sound
 				// Subtracting the slow low-pass output high-passes the signal to remove DC before
 				// mixing with the dry input.
 				data[j] = (l2 - lztemp)*mix + l*(1-mix);
-				data[j+1] = (r2 - rztemp)*mix + r*(1-mix);
+				data[j+right] = (r2 - rztemp)*mix + r*(1-mix);
 			}
 			
 			// Filter states are written back so the next buffer continues without a click.

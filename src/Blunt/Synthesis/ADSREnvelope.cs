@@ -58,9 +58,9 @@ namespace Blunt.Synthesis {
 			double inverseAttackTimeInSamples;
 			
 			// A zero ms time gives an infinite reciprocal here; callers pass positive times.
-			inverseDecayTimeInSamples = 1.0 / (decayInMs * 0.001 * EnvironmentTuning.sampleRate * (double)downSamplingRate);
-			inverseReleaseTimeInSamples = 1.0 / (releaseInMs * 0.001 * EnvironmentTuning.sampleRate * (double)downSamplingRate);
-			inverseAttackTimeInSamples = 1.0 / (attackInMs * 0.001 * EnvironmentTuning.sampleRate * (double)downSamplingRate);
+			inverseDecayTimeInSamples = 1.0 / (decayInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
+			inverseReleaseTimeInSamples = 1.0 / (releaseInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
+			inverseAttackTimeInSamples = 1.0 / (attackInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
 			
 			float localDecayPole;
 			float localReleasePole;
@@ -106,8 +106,6 @@ namespace Blunt.Synthesis {
 			deltaSamples = 0;
 			shouldMoveToRelease = false;
 			didMoveToRelease = false;
-			// Overrides both branches above, so auxVol always ends at 1.
-			auxVol = 1f;
 		}
 
 		public void processVCA(float[] buffer, int numSamples)
@@ -194,10 +192,9 @@ namespace Blunt.Synthesis {
 		/// </summary>
 		public void processBatch(float[] buffer, int numSamples)
 		{
+			// auxVol holds the full output level here, sustain included.
 			if (shouldMoveToRelease && !didMoveToRelease) {
 				didMoveToRelease = true;
-				if (stage == Stage.Decay)
-					auxVol += sustainLevel;
 				stage = Stage.Release;
 			}
 			

@@ -242,7 +242,7 @@ namespace Blunt.Synthesis
 		{
 			Voice newVoice = new Voice(this);
 			newVoice.midiNote = midiNote;
-			voices.Add(newVoice);
+			addVoice(newVoice);
 			numVoices++;
 			return newVoice;
 		}
@@ -250,7 +250,7 @@ namespace Blunt.Synthesis
 		public Blunt.Synthesis.Voice createVoice()
 		{
 			Voice newVoice = new Voice(this);
-			voices.Add(newVoice);
+			addVoice(newVoice);
 			numVoices++;
 			return newVoice;
 		}
@@ -414,7 +414,7 @@ namespace Blunt.Synthesis
 							// Level is the RMS-style measure over the block; a voice stays enabled
 							// until it remains below the threshold for more than numSamplesToCut
 							// frames, a quarter second at the default.
-							sampleSum = (float)Math.Sqrt(sampleSum)/latencyFrames;
+							sampleSum = (float)Math.Sqrt(sampleSum/latencyFrames);
 							if(cutoffThreshold > sampleSum)
 							{
 								v.timeSinceLastThreshold += latencyFrames;

@@ -225,7 +225,7 @@ namespace Blunt.Synthesis
 
 			float[] sineTable = EnvironmentTuning.sineLut512;
 
-			if (sineTable.Length < bufferThree.Length)
+			if (sineTable.Length < bufferThree [0].Length)
 			{
 				Debug.Log ("Warning! GlobalData.sineLut is shorter than it's supposed to be!");
 			}
@@ -321,7 +321,7 @@ namespace Blunt.Synthesis
 			// The cross-fade step per sample is 1 / (sampleRate · 2·delta), so the fade lasts
 			// twice the interval between updates. For example, with updates 0.1 s apart at 44100
 			// Hz, it lasts 8820 samples.
-			s.resetProgression (0.0f, 1.0f / (EnvironmentTuning.sampleRate / (1.0f / (delta * 0.5f))));
+			s.resetProgression (0.0f, 1.0f / (EnvironmentTuning.sampleRate / (1.0f / (delta * 2.0f))));
 
 			sMat1 = s;
 		}
@@ -345,7 +345,7 @@ namespace Blunt.Synthesis
 		{
 			Voice v = new Voice (this);
 			v.midiNote = midiNote;
-			voices.Add (v);
+			addVoice (v);
 			numVoices++;
 			return v;
 		}
@@ -353,7 +353,7 @@ namespace Blunt.Synthesis
 		public Synthesis.Voice createVoice ()
 		{
 			Voice v = new Voice (this);
-			voices.Add (v);
+			addVoice (v);
 			numVoices++;
 			return v;
 		}

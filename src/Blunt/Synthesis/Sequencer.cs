@@ -47,6 +47,7 @@ namespace Blunt.Synthesis
 
             public Voice playingVoice;
             public bool isRecurrent;
+            public bool isReleased;
 
             public Action onPlay;
             public Action onRelease;
@@ -139,10 +140,11 @@ namespace Blunt.Synthesis
                 }
                 else
                 {
-                    // This check repeats on every callback until the token is removed or
-                    // restarted.
-                    if (now >= (token.timeAtStart + token.lengthToRelease).beats)
+                    // Releases once a period; a release not yet due when the period ends is
+                    // made by the next check.
+                    if (!token.isReleased && now >= (token.timeAtStart + token.lengthToRelease).beats)
                     {
+                        token.isReleased = true;
                         token.playingVoice.release();
                         if (token.onRelease != null)
                             token.onRelease();
@@ -152,10 +154,13 @@ namespace Blunt.Synthesis
 
                     if (now >= (token.timeAtStart + token.lengthToNext).beats)
                     {
-                        token.playingVoice.release();
+                        if (!token.isReleased)
+                        {
+                            token.playingVoice.release();
 
-                        if (token.onRelease != null)
-                            token.onRelease();
+                            if (token.onRelease != null)
+                                token.onRelease();
+                        }
 
                         // cancelRecurrence takes effect only when the current period ends.
                         if (!token.isRecurrent)
@@ -166,6 +171,7 @@ namespace Blunt.Synthesis
                         {
                             token.playingVoice = token.playableSound.stealOldestVoice();
                             token.playingVoice.stop();
+                            token.isReleased = false;
 
                             if (token.onPlay != null)
                                 token.onPlay();

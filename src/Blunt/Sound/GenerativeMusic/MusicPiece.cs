@@ -72,13 +72,14 @@ namespace Blunt.Sound.GenerativeMusic
 		}
 
 		/// <summary>
-		/// Arms every instrument token with the same start delay. It does nothing while the piece
-		/// is already playing.
+		/// Arms every instrument token with the same start delay, and drops a stop that is still
+		/// due. It does nothing while the piece is already playing.
 		/// </summary>
 		public void playPiece (PlayHead.TimeOffset delay)
 		{
 			if (!isPlaying)
 			{
+				cbseq.removeToken (stopToken);
 				foreach (Instrument i in instruments)
 				{
 					i.token.callbackIn (delay);
@@ -91,6 +92,7 @@ namespace Blunt.Sound.GenerativeMusic
 		{
 			if (!isPlaying)
 			{
+				cbseq.removeToken (stopToken);
 				foreach (Instrument i in instruments)
 				{
 					i.token.resumeCallbacks (synth.getPlayHead (), t);
@@ -111,7 +113,7 @@ namespace Blunt.Sound.GenerativeMusic
 				i.rsl.resetSequencer ();
 			}
 			isPlaying = false;
-			cbseq.removeToken (stopToken);
+			cbseq.removeToken (t);
 		}
 
 		public void stopPiece (PlayHead.TimeOffset delay)
