@@ -95,9 +95,10 @@ public class Diagnostics : MonoBehaviour {
     }
 
     /// <summary>
-    /// Time per sample frame multiplied by the sample rate gives seconds of processing per second
-    /// of audio. The factor 0.1 scales that to the displayed percentage. Example: 0.001 s for 512
-    /// frames at 44100 Hz gives about 0.086 s/s, shown as 0.0086.
+    /// The mixer's reading is in milliseconds: time per sample frame multiplied by the sample rate
+    /// gives milliseconds of processing per second of audio, and the factor 0.1 (a thousandth, then
+    /// a hundred per cent) scales that to the displayed percentage. Example: 1 ms for 512 frames
+    /// at 44100 Hz gives about 86 ms/s, shown as 8.6.
     /// </summary>
     private double timeToCPUUsage(double processingTime, double sampleFrames, double sampleRate) {
         double dspTime = processingTime / sampleFrames;

@@ -7,8 +7,8 @@ public class FilterEffect : MonoBehaviour
 {
 	/// <summary>
 	/// State-variable filter whose high, band and low outputs are mixed together. Samples are read
-	/// interleaved with a stride of 2, and svfs holds two filters, so at most two channels are
-	/// supported.
+	/// interleaved with a stride of the channel count, and svfs holds two filters, so at most two
+	/// channels are supported.
 	/// </summary>
 	public class Filter : SoundStage
 	{
@@ -46,7 +46,7 @@ public class FilterEffect : MonoBehaviour
 			
 				for ( int i = 0; i < nSampleFrames; i++ )
 				{
-					x = data[ i * 2 + q ]; // Current stage audio sample.
+					x = data[ i * channels + q ]; // Current stage audio sample.
 					yt = ( x - r * z1 - z2 ) * g; // y_high.
 					yb = z1 + f * yt; // y_bandpass.
 					yd = z2 + f * yb; // y_lowpass.
@@ -55,7 +55,7 @@ public class FilterEffect : MonoBehaviour
 				
 					// Mix the filter responses.
 					dry = yt * hpMix + yb * bpMix + yd * lpMix;
-					data[ i * 2 + q ] = ( dry * wet + x * notWet ); // x* pure over dry for input/output.
+					data[ i * channels + q ] = ( dry * wet + x * notWet ); // x* pure over dry for input/output.
 				}
 			
 				// Only the state is written back. f, g and r stay as design left them.

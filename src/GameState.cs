@@ -95,9 +95,12 @@ public class GameState : MonoBehaviour {
                 this.onAirborne();
             }
         };
-        // This adds whatever onGameLoad holds at construction time, which is null here. Handlers
-        // added to onGameLoad later are not reached through onLoad.
-        this.onLoad += this.onGameLoad;
+        // onGameLoad is read when onLoad fires, so handlers added to it later are reached.
+        this.onLoad += () => {
+            if (this.onGameLoad != null) {
+                this.onGameLoad();
+            }
+        };
         this.onGameIsLoaded += () => {
             this.hasGameBeenLoaded = true;
         };
@@ -223,7 +226,7 @@ public class GameState : MonoBehaviour {
         this.numPickups = 0;
         this.currentGameState = State.Ingame;
 
-        this.gameIsPaused = false;
+        this.resumeGame();
     }
 
     private float timeAtGameStart;
@@ -248,7 +251,7 @@ public class GameState : MonoBehaviour {
             this.onGameIsLoaded();
         }
 
-        Rigidbody2D rigid = mainPlayer.rigidbody2D;
+        Rigidbody2D rigid = mainPlayer != null ? mainPlayer.rigidbody2D : null;
         if (rigid != null) {
             this.playerVelocity = mainPlayer.rigidbody2D.velocity;
         }
@@ -302,7 +305,7 @@ public class GameState : MonoBehaviour {
 
     public void FixedUpdate() {
         this.playerVelocityInLastFixedUpdate = this.newVelocity;
-        Rigidbody2D rigid = mainPlayer.rigidbody2D;
+        Rigidbody2D rigid = mainPlayer != null ? mainPlayer.rigidbody2D : null;
         if (rigid != null) {
             this.newVelocity = mainPlayer.rigidbody2D.velocity;
         }

@@ -31,8 +31,8 @@ public class MusicTest : MonoBehaviour {
 	public int fmVoices;
 
 	/// <summary>
-	/// Advances round-robin through pieces, wrapping to the first after the last; pieceEntry starts
-	/// at -1 so the first call plays index 0.
+	/// Stops the piece playing and advances round-robin through pieces, wrapping to the first after
+	/// the last; pieceEntry starts at -1 so the first call plays index 0.
 	/// </summary>
 	void playNextPiece()
 	{
@@ -46,6 +46,10 @@ public class MusicTest : MonoBehaviour {
 		pieceEntry++;
 		pieceEntry%=pieces.Count;
 
+		if(currentPiece != null)
+		{
+			currentPiece.stop();
+		}
 		pieces[pieceEntry].play();
 		currentPiece = pieces[pieceEntry];
 		GlobalData.instance().currentMusicPiece = currentPiece;

@@ -40,7 +40,7 @@ public class PhaserEffect : MonoBehaviour
 			
 			for(int samp = 0; samp < nSampleFrames*channels; samp+=channels)
 			{
-				for(int chan=0; chan < 2; chan++)
+				for(int chan=0; chan < 2 && chan < channels; chan++)
 				{
 					p = data[samp + chan];
 					// Sine mapped from [-1,1] to [0,1], so the delay coefficient sweeps from dmin

@@ -33,11 +33,12 @@ public class Spatializer : MonoBehaviour {
 		lsignal = volume * lpan;
 		rsignal = volume * rpan;
 		
-		// Writes data[i+1] on every frame, so a stereo or wider buffer is expected.
+		// The first two channels are panned; a mono buffer takes the left gain.
 		for(int i=0; i < data.Length; i+=nChannels)
 		{
 			data[i] *= lsignal;
-			data[i+1] *= rsignal;
+			if (nChannels > 1)
+				data[i+1] *= rsignal;
 		}
 	}
 }

@@ -33,8 +33,10 @@ public class LibraryRulesTests
 		gs.resumeGame();
 		Assert.Equal(1, resumed);
 
-		gs.onGameStart();
+		gs.pauseGame();
+		gs.onGameStart(); // a start while paused resumes the game
 		Assert.Equal(GameState.State.Ingame, gs.currentGameState);
+		Assert.Equal(0.8f, Time.timeScale);
 		gs.onGameEnd();
 		Assert.Equal(GameState.State.Highscore, gs.currentGameState);
 
@@ -43,7 +45,16 @@ public class LibraryRulesTests
 		GameState.signal("not an event");
 		GameState.signal(gs.onDeath); // null: not invoked
 		Assert.Equal(1, airborne);
-		Time.timeScale = 1;
+
+		// Made on demand, with no player: it loads, raising onGameLoad, and updates.
+		Engine.Unload();
+		GameState made = GameState.instance();
+		int loads = 0, updates = 0;
+		made.onGameLoad += () => loads++;
+		made.onUpdate += () => updates++;
+		Engine.RunFor(0.1f);
+		Assert.Equal(1, loads);
+		Assert.True(updates > 0);
 	}
 
 	[Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Blunt.Sound.GenerativeMusic;
 using Blunt.Synthesis;
+using PiecePrefabs;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -64,6 +66,7 @@ public class SceneJobTests
 		Engine.RunFor(0.5f);
 		int changes = 0;
 		GlobalData.instance().onMusicChange += () => changes++;
+		Recorder music = Recorder.on(s.mixer, "Music");
 
 		s.gameState.onUserStill();
 		Assert.Equal(0, changes);
@@ -71,6 +74,25 @@ public class SceneJobTests
 		s.gameState.onUserStill();
 		Assert.Equal(1, changes);
 		Assert.Equal("Ping", GlobalData.instance().currentMusicPiece.name);
+		// The one piece is stopped and played again: it goes on sounding.
+		Engine.RunFor(4);
+		Assert.True(Support.rms(music.since(music.samples.Count - 88200)) > 0.01);
+
+		// With a second entry, moving on stops the entry that played.
+		List<MusicEntry> pieces = Support.field<List<MusicEntry>>(s.music, "pieces");
+		pieces.Add(new MusicEntry(Piece.getPieces()[0], Support.field<SequencerSystem<FMSynth>>(s.music, "synthRenderer"),
+			Support.field<SequencerSystem<ImageSynth>>(s.music, "imageRenderer"),
+			Support.field<GenericVoiceBuffer>(s.music, "melodyVoices"), Support.field<GenericVoiceBuffer>(s.music, "chordVoices")));
+		s.gameState.onUserStill();
+		Assert.Same(pieces[1], GlobalData.instance().currentMusicPiece);
+		Assert.False(isPlaying(pieces[0]));
+		Assert.True(isPlaying(pieces[1]));
+	}
+
+	static bool isPlaying(MusicEntry entry)
+	{
+		MusicComposition composition = Support.field<MusicComposition>(entry, "composition");
+		return Support.field<MusicPiece<FMSynth>>(composition, "melodyPiece").isCurrentlyPlaying();
 	}
 
 	static float[] keyboardFrequencies(Scene s)

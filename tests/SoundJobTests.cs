@@ -172,6 +172,9 @@ public class SoundJobTests
 		filter.isEnabled = true;
 		filter.OnAudioFilterRead(high, 2);
 		Assert.True(peak(high, 2048) < 0.05f);
+		float[] mono = sine(8000, 0.5f).Where((x, i) => i % 2 == 0).ToArray();
+		filter.OnAudioFilterRead(mono, 1); // one channel: every sample is a frame
+		Assert.True(peak(mono, 1024) < 0.05f);
 
 		PhaserEffect phaser = o.AddComponent<PhaserEffect>();
 		phaser.ldmin = phaser.rdmin = 0.1f;
@@ -184,6 +187,9 @@ public class SoundJobTests
 		phaser.depth = 1;
 		phaser.OnAudioFilterRead(wet, 2);
 		Assert.True(dry.Zip(wet, (a, b) => Math.Abs(a - b)).Max() > 0.2f);
+		float[] monoWet = sine(500, 0.5f).Where((x, i) => i % 2 == 0).ToArray();
+		phaser.OnAudioFilterRead(monoWet, 1);
+		Assert.True(dry.Where((x, i) => i % 2 == 0).Zip(monoWet, (a, b) => Math.Abs(a - b)).Max() > 0.2f);
 	}
 
 	[Fact]
@@ -259,6 +265,10 @@ public class SoundJobTests
 		s.listener.position = new Vector3(3, 0, 0);
 		Engine.Frame();
 		Assert.True(s.spatializer.volume < near * 0.2f);
+		float[] mono = { 1, 1, 1 };
+		typeof(Spatializer).GetMethod("OnAudioFilterRead", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.Invoke(s.spatializer, new object[] { mono, 1 });
+		Assert.All(mono, x => Assert.Equal(s.spatializer.volume, x));
 	}
 
 	[Fact]

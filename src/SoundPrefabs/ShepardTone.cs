@@ -42,11 +42,12 @@ namespace SoundPrefabs
 		/// settings.
 		/// </summary>
 		public void onSequenceCallback (FMSynth s, PlayHead p) {
-			if (currentVoice != null) {
+			FMSynth.Voice _v = currentVoice;
+			if (_v != null) {
 				ToneData[] _t = tinfo;
 				int n=0;
 				int t=0;
-				foreach(var o in currentVoice.operators) {
+				foreach(var o in _v.operators) {
 					if (n < tones*2) {
 						o.volume = _t[t].volume;
 						o.omega = _t[t].omega;
