@@ -22,6 +22,14 @@ public class SoundJobTests
 		return data;
 	}
 
+	/// <summary>
+	/// The left channel of interleaved stereo, as a mono buffer.
+	/// </summary>
+	static float[] left(float[] stereo)
+	{
+		return stereo.Where((x, i) => i % 2 == 0).ToArray();
+	}
+
 	static float peak(float[] data, int from = 0)
 	{
 		return data.Skip(from).Max(x => Math.Abs(x));
@@ -172,7 +180,7 @@ public class SoundJobTests
 		filter.isEnabled = true;
 		filter.OnAudioFilterRead(high, 2);
 		Assert.True(peak(high, 2048) < 0.05f);
-		float[] mono = sine(8000, 0.5f).Where((x, i) => i % 2 == 0).ToArray();
+		float[] mono = left(sine(8000, 0.5f));
 		filter.OnAudioFilterRead(mono, 1); // one channel: every sample is a frame
 		Assert.True(peak(mono, 1024) < 0.05f);
 
@@ -187,9 +195,9 @@ public class SoundJobTests
 		phaser.depth = 1;
 		phaser.OnAudioFilterRead(wet, 2);
 		Assert.True(dry.Zip(wet, (a, b) => Math.Abs(a - b)).Max() > 0.2f);
-		float[] monoWet = sine(500, 0.5f).Where((x, i) => i % 2 == 0).ToArray();
+		float[] monoWet = left(sine(500, 0.5f));
 		phaser.OnAudioFilterRead(monoWet, 1);
-		Assert.True(dry.Where((x, i) => i % 2 == 0).Zip(monoWet, (a, b) => Math.Abs(a - b)).Max() > 0.2f);
+		Assert.True(left(dry).Zip(monoWet, (a, b) => Math.Abs(a - b)).Max() > 0.2f);
 	}
 
 	[Fact]
@@ -222,15 +230,15 @@ public class SoundJobTests
 		mono.rollOff = 20000;
 		mono.gain = 5;
 		mono.enabled = true;
-		float[] one = sine(200, 0.8f).Where((x, i) => i % 2 == 0).ToArray();
+		float[] one = left(sine(200, 0.8f));
 		mono.OnAudioFilterRead(one, 1);
-		Assert.Equal(signal.Where((x, i) => i % 2 == 0), one);
+		Assert.Equal(left(signal), one);
 
 		LimiterEffect limiter = o.AddComponent<LimiterEffect>();
 		float[] loud = sine(200, 2);
 		limiter.OnAudioFilterRead(loud, 2);
 		Assert.InRange(peak(loud), 0.94f, 0.95f + 1e-4f);
-		float[] loudMono = sine(200, 2).Where((x, i) => i % 2 == 0).ToArray();
+		float[] loudMono = left(sine(200, 2));
 		limiter.OnAudioFilterRead(loudMono, 1);
 		Assert.InRange(peak(loudMono), 0.94f, 0.95f + 1e-4f);
 		Assert.True(limiter.currentReductionInDBs < 0);
