@@ -70,10 +70,10 @@ public class Diagnostics : MonoBehaviour {
 
             foreach (var read in audioReadings) {
                 double sampleFrames = read.sampleFrames;
-                double processingTimeInSeconds = read.processingTime;
+                double processingTimeInMs = read.processingTime;
                 double rate = EnvironmentTuning.sampleRate;
 
-                double load = this.timeToCPUUsage(processingTimeInSeconds, sampleFrames, rate);
+                double load = this.timeToCPUUsage(processingTimeInMs, sampleFrames, rate);
 
                 audioLoad += (float)load;
             }

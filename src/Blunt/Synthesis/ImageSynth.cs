@@ -111,7 +111,7 @@ namespace Blunt.Synthesis
 
 		WaveBasis sMat1, sMat2;
 
-		float synthesisRate, actualSynthTime;
+		float lastUpdateTime, actualSynthTime;
 		public float synthesisFps;
 
 		bool widen = true;
@@ -159,7 +159,7 @@ namespace Blunt.Synthesis
 			setCutThreshold (-110.0f);
 			numSamplesToCut = (int)EnvironmentTuning.sampleRate / 4;
 
-			synthesisRate = 0.0f;
+			lastUpdateTime = 0.0f;
 
 			for (int i = 0; i < 2; i++)
 			{
@@ -204,8 +204,8 @@ namespace Blunt.Synthesis
 		public void resynthesize (ColourImageCoeffs1D coeffs)
 		{
 			// The time between calls sets how fast the next cross-fade runs.
-			float delta = (Time.time - synthesisRate);
-			synthesisRate = Time.time;
+			float delta = (Time.time - lastUpdateTime);
+			lastUpdateTime = Time.time;
 
 			// A new table is not built until the current cross-fade is complete (phase has reached
 			// 1). Updates that arrive sooner are dropped.

@@ -36,23 +36,23 @@ namespace SoundPrefabs.Instruments
 				op1.isModulator = true;
 				op1.volume = 0.3f;
 				
-				var op5061 = voice.createAndAddOperator();								
-				op5061.envelope.setADSR(0, 1000, -64, 1000);
-				op5061.kind = FMSynth.Voice.Operator.Kind.Sine;
-				op5061.op = FMSynth.Voice.Operator.Operation.Additive;
-				op5061.volume = 1f;
+				var carrier = voice.createAndAddOperator();								
+				carrier.envelope.setADSR(0, 1000, -64, 1000);
+				carrier.kind = FMSynth.Voice.Operator.Kind.Sine;
+				carrier.op = FMSynth.Voice.Operator.Operation.Additive;
+				carrier.volume = 1f;
 				
-				var op50 = voice.createAndAddOperator();
-				op50.envelope.setADSR(1000, 0, 0, 10000);
-				op50.isModulator = true;
-				op50.isFixed = true;
+				var lfo = voice.createAndAddOperator();
+				lfo.envelope.setADSR(1000, 0, 0, 10000);
+				lfo.isModulator = true;
+				lfo.isFixed = true;
 				// The LFO rate is twice the tempo frequency, so the wobble stays in time with
 				// bpmFreq. The attack of 1000 fades the wobble in.
-				op50.omega = EnvironmentTuning.bpmFreq * 2;
-				op50.volume = 4f;
+				lfo.omega = EnvironmentTuning.bpmFreq * 2;
+				lfo.volume = 4f;
 				// A phase of 1.5 * pi starts the LFO at its minimum, so each chord opens with the
 				// filter closed.
-				op50.phaseOffset = Mathf.PI * 1.5f;
+				lfo.phaseOffset = Mathf.PI * 1.5f;
 				
 				var op2 = voice.createAndAddFilter(FMSynth.Voice.Operator.FilterTypes.LP, 50, 5);
 			});
