@@ -14,7 +14,7 @@ public class Spatializer : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		tsf = GetComponent<Transform>() as Transform;
+		tsf = GetComponent<Transform>();
 	}
 	
 	// Update is called once per frame

@@ -7,8 +7,8 @@ namespace Blunt
 	public class MathExt
 	{
 		//Here are some pre-calculated values.
-		public static float fPiTwoRec = 1 / (float)( Mathf.PI * 2 );
-		public static float fPiTwo = (float)Mathf.PI * 2;
+		public static float fPiTwoRec = 1 / ( Mathf.PI * 2 );
+		public static float fPiTwo = Mathf.PI * 2;
 		public static float fPiHalf = 0.5f * Mathf.PI;
 	
 		public static float fLN2 = (float)Math.Log( 2 );

@@ -16,7 +16,7 @@ namespace SoundPrefabs
 			// 0.61; a soft one decays over 50 ms at 0.11.
 			intensity = Mathf.Clamp01(intensity);
 
-			current.operators[0].envelope.setADSR(1,50 + intensity*(float)900,-120,100);
+			current.operators[0].envelope.setADSR(1,50 + intensity*900,-120,100);
 			current.operators[0].volume = 0.11f + intensity * 0.5f;
 			// Operator 1 is the parameter operator, and it drives the filter cutoff and q, so
 			// intensity also opens the filter.
@@ -60,7 +60,7 @@ namespace SoundPrefabs
 			current.stop ();
 			intensity = Mathf.Clamp01(intensity);
 			
-			current.operators[0].envelope.setADSR(1,250 + intensity*(float)1200,-120,100);
+			current.operators[0].envelope.setADSR(1,250 + intensity*1200,-120,100);
 			current.operators[0].volume = 0.11f + intensity * 0.5f;
 			current.operators[1].parameterSetValue(intensity);
 			current.play(volume);

@@ -89,7 +89,7 @@ namespace SoundPrefabs
 						// sel wraps into [0, tones). With tones=4 and pitchRelation 3,
 						// progress*freq*tones = 2 gives (3+2)%4 = 1.
 						var sel = (o.pitchRelation + progress * freq * tones) % tones;
-						var normVol = (float)(sel / tones);
+						var normVol = sel / tones;
 						if (o.isModulator == false) {
 							// Raised cosine of the wrapped position: zero at both ends of the
 							// range and 1 in the middle. The tenth power narrows it, so a tone is

@@ -39,7 +39,7 @@ namespace Blunt.ImageSignalTransforms
 			// band from one edge to the other; 0 centres it. For example, width 640 with band 64
 			// gives range 576 and start 288 at offset 0.
 			uint rangeSize = (uint)System.Math.Max ((int)inverseAxisSize - (int)actualScanSize, 0);
-			long inverseAxisStart = (long)System.Math.Round ((rangeSize * 0.5) + (float)rangeSize * settings.offsetAxis * 0.5);
+			long inverseAxisStart = (long)System.Math.Round ((rangeSize * 0.5) + rangeSize * settings.offsetAxis * 0.5);
 			// Clamped so the band stays inside the image.
 			uint inverseAxisActualStart = (uint)MathExt.confineTo (inverseAxisStart, 0, inverseAxisSize - actualKernelSize);
 
@@ -109,7 +109,7 @@ namespace Blunt.ImageSignalTransforms
 			// Unlike the colour variant, the start here is based on the whole width rather than on
 			// the free range, so offset 0 puts the band's left edge at the centre and the clamp
 			// decides the rest.
-			long inverseAxisStart = (long)System.Math.Round (inverseAxisSize * 0.5 + (float)inverseAxisSize * settings.offsetAxis * 0.5);
+			long inverseAxisStart = (long)System.Math.Round (inverseAxisSize * 0.5 + inverseAxisSize * settings.offsetAxis * 0.5);
 			uint inverseAxisActualStart = (uint)MathExt.confineTo (inverseAxisStart, 0, inverseAxisSize - actualKernelSize);
 
 			double factor = 1.0 / (pointSkip * actualScanSize);

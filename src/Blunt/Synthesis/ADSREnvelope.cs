@@ -30,7 +30,7 @@ namespace Blunt.Synthesis {
 		/// Tail levels below about -96 dB are zeroed to avoid denormal slowdowns.
 		/// </summary>
 		public float denormalFlush = (float)MathExt.dbToFraction (-96.0f);
-		public float attackStart  = (float)MathExt.dbToFraction (-64.0f);
+		public float attackStart  = MathExt.dbToFraction (-64.0f);
 		public int deltaSamples;
 	
 		public bool isVCA;
@@ -49,7 +49,7 @@ namespace Blunt.Synthesis {
 		{
 			// Attack is clamped to at least one sample period.
 			if (attackInMs < EnvironmentTuning.deltaT * 1000f)
-				attackInMs = (float)(EnvironmentTuning.deltaT * 1000f);
+				attackInMs = EnvironmentTuning.deltaT * 1000f;
 			
 			double fastDecayMinDecibel = MathExt.dbToFraction (-24.0f);
 			double fastDecayMaxDecibel = MathExt.dbToFraction (-108.0f);
@@ -58,9 +58,9 @@ namespace Blunt.Synthesis {
 			double inverseAttackTimeInSamples;
 			
 			// A zero ms time gives an infinite reciprocal here; callers pass positive times.
-			inverseDecayTimeInSamples = 1.0 / (decayInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
-			inverseReleaseTimeInSamples = 1.0 / (releaseInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
-			inverseAttackTimeInSamples = 1.0 / (attackInMs * 0.001 * EnvironmentTuning.sampleRate / (double)downSamplingRate);
+			inverseDecayTimeInSamples = 1.0 / (decayInMs * 0.001 * EnvironmentTuning.sampleRate / downSamplingRate);
+			inverseReleaseTimeInSamples = 1.0 / (releaseInMs * 0.001 * EnvironmentTuning.sampleRate / downSamplingRate);
+			inverseAttackTimeInSamples = 1.0 / (attackInMs * 0.001 * EnvironmentTuning.sampleRate / downSamplingRate);
 			
 			float localDecayPole;
 			float localReleasePole;
@@ -81,10 +81,10 @@ namespace Blunt.Synthesis {
 			attackTime -= (attackTime & 3);
 			if (attackTime < 1)
 				attackTime = 4;
-			reciprocalAttack = 1f / (float)(attackTime);
+			reciprocalAttack = 1f / attackTime;
 			decayPole = localDecayPole;
 			releasePole = localReleasePole;
-			sustainLevel = (float)(MathExt.dbToFraction (sustainLevelInDBs));
+			sustainLevel = MathExt.dbToFraction (sustainLevelInDBs);
 			
 			stop ();
 		}
@@ -212,7 +212,7 @@ namespace Blunt.Synthesis {
 			
 			// Each lane advances four samples per step, so the decay factor is the pole to the
 			// fourth power.
-			Vector4f dpLocal = new Vector4f((float)(dp * dp * dp * dp));
+			Vector4f dpLocal = new Vector4f(dp * dp * dp * dp);
 			Vector4f dpNew;
 			
 			float tempAux = auxVol;
@@ -220,7 +220,7 @@ namespace Blunt.Synthesis {
 				tempAux = 1.0f;
 			}
 			float tempAux2 = stage == Stage.Release ? tempAux : tempAux - sustainLevel;
-			Vector4f tempAuxF = new Vector4f(tempAux2, (float)(tempAux2 * dp), (float)(tempAux2 * dp * dp), (float)(tempAux2 * dp * dp * dp));
+			Vector4f tempAuxF = new Vector4f(tempAux2, tempAux2 * dp, tempAux2 * dp * dp, tempAux2 * dp * dp * dp);
 			Vector4f denormalf = new Vector4f(EnvironmentTuning.denormalFlush);
 			
 			for(int i=0; i < numSamples; i+=4)

@@ -263,12 +263,12 @@ namespace Blunt.Synthesis
 					redVolume /= redHarmonic;
 					greenVolume /= greenHarmonic;
 
-					if (redHarmonic < 1.0f || redHarmonic > (float)harmonics)
+					if (redHarmonic < 1.0f || redHarmonic > harmonics)
 					{
 						redHarmonic = redVolume = 0.0f;
 					}
 
-					if (greenHarmonic < 1.0f || greenHarmonic > (float)harmonics)
+					if (greenHarmonic < 1.0f || greenHarmonic > harmonics)
 					{
 						greenHarmonic = greenVolume = 0.0f;
 					}

@@ -38,7 +38,7 @@ namespace Blunt.Synthesis
             samples = nSamples;
             // Fraction of a beat covered by this block; 512 samples at 24000 samples per beat give
             // about 0.021, and zero samples give 0.
-            quantization = 1f/((float)EnvironmentTuning.samplesPerBeat/(float)nSamples);
+            quantization = 1f/(EnvironmentTuning.samplesPerBeat/nSamples);
             timeInSeconds = EnvironmentTuning.deltaT*nTotalSamples;
 
             // Position in beats; 60000 samples at 24000 per beat give 2.5, so bars 0, beats 2,
