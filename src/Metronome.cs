@@ -56,9 +56,9 @@ public class Metronome : MonoBehaviour {
     /// change from changeBaseSpeed takes effect on the following tick.
     /// </summary>
     public void onDivisionPlay() {
-        this.baseToken.timeAtStart = this.synth.getPlayHead().getCurrentOffset() + (PlayHead.TimeOffset)(double)this.currentDivision;
-        this.baseToken.lengthToNext = (PlayHead.TimeOffset)(double)this.currentDivision;
-        this.baseToken.lengthToRelease = (PlayHead.TimeOffset)(double)this.currentDivision;
+        this.baseToken.timeAtStart = this.synth.getPlayHead().getCurrentOffset() + this.currentDivision;
+        this.baseToken.lengthToNext = this.currentDivision;
+        this.baseToken.lengthToRelease = this.currentDivision;
     }
 
     /// <summary>

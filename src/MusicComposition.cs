@@ -35,14 +35,14 @@ public class MusicComposition {
     /// </summary>
     public void play() {
         if (!this.melodyPiece.isCurrentlyPlaying()) {
-            this.melodyPiece.playPiece((PlayHead.TimeOffset)0.0);
-            this.chordPiece.playPiece((PlayHead.TimeOffset)0.0);
+            this.melodyPiece.playPiece(PlayHead.TimeOffset.zero);
+            this.chordPiece.playPiece(PlayHead.TimeOffset.zero);
         }
     }
     public void stop() {
         if (this.melodyPiece.isCurrentlyPlaying()) {
-            this.melodyPiece.stopPiece((PlayHead.TimeOffset)0.0);
-            this.chordPiece.stopPiece((PlayHead.TimeOffset)0.0);
+            this.melodyPiece.stopPiece(PlayHead.TimeOffset.zero);
+            this.chordPiece.stopPiece(PlayHead.TimeOffset.zero);
         }
     }
 

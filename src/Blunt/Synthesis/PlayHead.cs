@@ -157,13 +157,13 @@ namespace Blunt.Synthesis
         public TimeOffset getDistanceToNextBeat() {
             // Ceiling returns the value itself on an exact beat, so the distance there is 0, not a
             // full beat.
-            return (TimeOffset)(Math.Ceiling(preciseTiming) - preciseTiming);
+            return Math.Ceiling(preciseTiming) - preciseTiming;
         }
 
         public TimeOffset getDistanceToNextDivision() {
             // Same in sixteenths; at 2.53 beats, 40.48 rounds up to 41, giving 0.52 / 16 = 0.0325
             // beats.
-            return (TimeOffset)((Math.Ceiling(preciseTiming*16)-preciseTiming*16)/16.0);
+            return (Math.Ceiling(preciseTiming*16)-preciseTiming*16)/16.0;
         }
 
         public TimeOffset getCurrentOffset() {

@@ -55,7 +55,7 @@ namespace Blunt.Sound.GenerativeMusic
 				// with callbackIn and that request is kept.
 				this.ph = newPlayhead;
 				this.isCallbackPending = false;
-				this.timeStamp = this.deltaTime = (PlayHead.TimeOffset)0;
+				this.timeStamp = this.deltaTime = PlayHead.TimeOffset.zero;
 				callback.Invoke (this, ph);
 			}
 		}

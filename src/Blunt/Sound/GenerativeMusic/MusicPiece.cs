@@ -40,7 +40,7 @@ namespace Blunt.Sound.GenerativeMusic
 			{
 				if (rsl.isStartAndNotZero (p))
 				{
-					t.callbackIn ((PlayHead.TimeOffset)rsl.getNextMoment (p));
+					t.callbackIn (rsl.getNextMoment (p));
 				} else
 				{
 					double delay = rsl.getNextMoment (p);
@@ -48,7 +48,7 @@ namespace Blunt.Sound.GenerativeMusic
 
 					sequencer.playNotes (buffer, notes);
 
-					t.callbackIn ((PlayHead.TimeOffset)delay);
+					t.callbackIn (delay);
 				}
 			}
 		}
