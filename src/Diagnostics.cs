@@ -56,7 +56,7 @@ public class Diagnostics : MonoBehaviour {
         Rect rect = new Rect(0, 0, w, fontHeight);
 
         style.alignment = TextAnchor.UpperLeft;
-        style.fontSize = h * 2 / 100;
+        style.fontSize = fontHeight;
         style.normal.textColor = new Color(0.0f, 1.0f, 0.0f, 1.0f);
 
         float msec = deltaTime * 1000.0f;

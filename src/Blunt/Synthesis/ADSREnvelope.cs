@@ -29,7 +29,7 @@ namespace Blunt.Synthesis {
 		/// <summary>
 		/// Tail levels below about -96 dB are zeroed to avoid denormal slowdowns.
 		/// </summary>
-		public float denormalFlush = (float)MathExt.dbToFraction (-96.0f);
+		public float denormalFlush = EnvironmentTuning.denormalFlush;
 		public float attackStart  = MathExt.dbToFraction (-64.0f);
 		public int deltaSamples;
 	

@@ -209,7 +209,7 @@ namespace Blunt.Synthesis
 		List<Voice> voices = new List<Voice>();
 		List<SynthSequenceCallback<FMSynth>> sequencers = new List<SynthSequenceCallback<FMSynth>>();
 
-		public float denormalFlush = MathExt.dbToFraction(-96);
+		public float denormalFlush = EnvironmentTuning.denormalFlush;
 		public float fmIndex = 13;
 		private PlayHead playHead = new PlayHead();
 

@@ -141,7 +141,7 @@ namespace Blunt.Synthesis
 		public float[][] bufferThree = new float[2][];
 		int latency = 1024;
 
-		public float denormalFlush = MathExt.dbToFraction (-96.0f);
+		public float denormalFlush = EnvironmentTuning.denormalFlush;
 
 		public float tempo = 0.025f;
 
