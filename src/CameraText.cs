@@ -18,7 +18,6 @@ public class CameraText : MonoBehaviour {
 		{
 			baseRotation.eulerAngles = new Vector3(baseRotation.eulerAngles.x, baseRotation.eulerAngles.y, baseRotation.eulerAngles.z-90);
 		}
-		float videoRatio = (float)text.width / (float)text.height;
 	
 	}
 

@@ -34,9 +34,7 @@ public class PhaserEffect : MonoBehaviour
 		{
 			if(channelIsEmpty){ return; }		
 			
-			float p, dmin, dmax;
-			// Computed but never read; the sweep below uses the full dmax - dmin span.
-			float[] c = new float[]{(ap[0].dmax - ap[0].dmin)*0.5f, (ap[1].dmax - ap[1].dmin)*0.5f};
+			float p, dmin;
 			
 			for(int samp = 0; samp < nSampleFrames*channels; samp+=channels)
 			{

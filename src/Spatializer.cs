@@ -20,11 +20,10 @@ public class Spatializer : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		Vector3 dist = (listener.position - tsf.position);
-		bool isLeft = dist.x > 0f;
 
 		// Exponential distance fade: at a distance of rolloffCurve the volume is e^-1 (about
 		// 0.37); a smaller rolloffCurve falls off faster.
-		volume = Mathf.Exp(-(listener.position - tsf.position).magnitude / rolloffCurve);
+		volume = Mathf.Exp(-dist.magnitude / rolloffCurve);
 	}
 	
 	void OnAudioFilterRead(float[] data, int nChannels)

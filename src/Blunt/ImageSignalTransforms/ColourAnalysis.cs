@@ -15,10 +15,6 @@ namespace Blunt.ImageSignalTransforms
 		/// </summary>
 		public static ColourComponent majorColourComponent (ColourImageCoeffs1D image)
 		{
-			double[][] channels = new double[][]{ image.red.getData (),
-				image.green.getData (), 
-				image.blue.getData () };
-
 			double[] R = image.red.getData (),
 				G = image.green.getData (),
 				B = image.blue.getData ();
